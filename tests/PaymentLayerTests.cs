@@ -104,6 +104,13 @@ function GetGoldByGiftPack(giftPackageID) return 600 end
         layer.ProcessBuy(1, 1005, "600 Gold", 1, priceID, "6.0", 0, 7, false);
     }
 
+    static void BuyAndPay(string orderId)
+    {
+        channelSDK.instance.LoadOrderInfoInLocal();
+        Buy(channelSDK.instance);
+        channelSDK.OnProductPurchased(new BillingResult(0, "OK", Owned(orderId, "gold_600", "1,1005,42,7")));
+    }
+
     static string OpenEventID
     {
         get { return TDGAVirtualCurrency.lastChargeRequest.Split('|')[0]; }
@@ -176,9 +183,7 @@ function GetGoldByGiftPack(giftPackageID) return 600 end
     [Fact]
     public void PaidPurchaseOfThePlayerIsSentToTheServer()
     {
-        channelSDK.instance.LoadOrderInfoInLocal();
-        Buy(channelSDK.instance);
-        channelSDK.OnProductPurchased(new BillingResult(0, "OK", Owned("GPA.1", "gold_600", "1,1005,42,7")));
+        BuyAndPay("GPA.1");
 
         Assert.Equal("close_pay_ui();CheckUIByPayResult(1005);" + Sent("gold_600", 1005, 7), Calls);
     }
@@ -218,9 +223,7 @@ function GetGoldByGiftPack(giftPackageID) return 600 end
     [Fact]
     public void BuyOkReportsTheOpenEventAndBuyFinishedConsumes()
     {
-        channelSDK.instance.LoadOrderInfoInLocal();
-        Buy(channelSDK.instance);
-        channelSDK.OnProductPurchased(new BillingResult(0, "OK", Owned("GPA.1", "gold_600", "1,1005,42,7")));
+        BuyAndPay("GPA.1");
 
         channelSDK.instance.BuyOK();
         Assert.Equal(OpenEventID, TDGAVirtualCurrency.lastChargeSuccess);
@@ -234,9 +237,7 @@ function GetGoldByGiftPack(giftPackageID) return 600 end
     [Fact]
     public void TestOrderGetsNoSuccessEvent()
     {
-        channelSDK.instance.LoadOrderInfoInLocal();
-        Buy(channelSDK.instance);
-        channelSDK.OnProductPurchased(new BillingResult(0, "OK", Owned("test-1", "gold_600", "1,1005,42,7")));
+        BuyAndPay("test-1");
 
         channelSDK.instance.BuyOK();
         Assert.Null(TDGAVirtualCurrency.lastChargeSuccess);
