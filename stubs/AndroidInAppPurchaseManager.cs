@@ -51,6 +51,7 @@ public class AndroidInAppPurchaseManager
 
     public bool IsConnected = false;
     public bool IsInventoryLoaded = false;
+    // A read of the inventory ends inside RetrieveProducDetails, before its event is raised.
     public bool IsProductRetrievingInProcess = false;
     public GoogleInventory Inventory = new GoogleInventory();
 
