@@ -367,9 +367,9 @@ public class channelSDK : Base
 
     protected virtual void WeChatPay(string transID)
     {
-        // The amount is passed in the smallest unit: curPrice 6.0 becomes 600, and 6.005 truncates
-        // to 600. The timestamp converts server milliseconds to seconds.
-        WeChatSdk.Pay(curGiftPackageName == null ? "礼包订单:" + transID : curGiftPackageName, transID, curCurrencyType, (int)(curPrice * 100), "127.0.0.1", "APP", (gamemager.GetCurServerTime() / 1000).ToString(), m_WeXinPayURL);
+        // The amount is passed in the smallest unit, rounded to the nearest one: curPrice 6.0
+        // becomes 600. The timestamp converts server milliseconds to seconds.
+        WeChatSdk.Pay(curGiftPackageName == null ? "礼包订单:" + transID : curGiftPackageName, transID, curCurrencyType, (int)Math.Round(curPrice * 100), "127.0.0.1", "APP", (gamemager.GetCurServerTime() / 1000).ToString(), m_WeXinPayURL);
         isPurchasing = true;
     }
 
@@ -610,7 +610,8 @@ public class channelSDK : Base
     /// <summary>
     /// Handles the Google Play inventory. Only the first owned purchase is processed per call,
     /// because of the break. OnProductConsumed asks for the inventory again while
-    /// unconsumedProducts &gt; 0, which works through the rest.
+    /// unconsumedProducts &gt; 0, which works through the rest up to a purchase of another player,
+    /// as that one is not consumed.
     /// </summary>
     public static void OnRetrieveProductsFinised(BillingResult result)
     {
@@ -797,11 +798,10 @@ public class channelSDK : Base
         curPriceID = gSku; //curPriceID是本地配表用的，必须覆盖为AndroidInAppPurchaseManager.Client.Purchase(priceID,url)中第一个参数priceID
         // The SKU is normally not a number, so curPrice usually becomes 0 here.
         Double.TryParse(curPriceID, out curPrice);
-        // The purchase must belong to the signed-in player. Otherwise it is consumed without
-        // delivery, so it does not come back on every inventory read.
+        // The purchase must belong to the signed-in player. Otherwise it is neither delivered
+        // nor consumed, so a later inventory read of its player can still deliver it.
         if (uid != curUserID)
         {
-            AndroidInAppPurchaseManager.Client.Consume(gSku);
             isPurchasing = false;
             return;
         }

@@ -189,14 +189,14 @@ function GetGoldByGiftPack(giftPackageID) return 600 end
     }
 
     [Fact]
-    public void PurchaseWithoutFourFieldsOrOfAnotherPlayerIsConsumedNotSent()
+    public void PurchaseWithoutFourFieldsIsConsumedAndOneOfAnotherPlayerKeptNotSent()
     {
         channelSDK.instance.LoadOrderInfoInLocal();
-        foreach (string payload in new[] { "1,1005,42", "1,1005,99,0" })
-        {
-            channelSDK.OnProductPurchased(new BillingResult(0, "OK", Owned("GPA.1", "gold_600", payload)));
-            Assert.Empty(Store.Inventory.Purchases);
-        }
+        channelSDK.OnProductPurchased(new BillingResult(0, "OK", Owned("GPA.1", "gold_600", "1,1005,42")));
+        Assert.Empty(Store.Inventory.Purchases);
+
+        channelSDK.OnProductPurchased(new BillingResult(0, "OK", Owned("GPA.2", "gold_600", "1,1005,99,0")));
+        Assert.Single(Store.Inventory.Purchases);
         Assert.Equal("", Calls);
     }
 
