@@ -659,7 +659,6 @@ public class channelSDK : Base
     }
 
     private static int unconsumedProducts = 0;
-    private static Dictionary<string, int> ng;
     public static void OnProductPurchased(BillingResult result)
     {
         if (result.IsSuccess)
@@ -731,21 +730,11 @@ public class channelSDK : Base
         if (result.IsSuccess)
         {
             Util.Log("Consumed ok " + result.Purchase.SKU);
+            switch (result.Purchase.SKU)
             {
-                string sku = result.Purchase.SKU;
-                Dictionary<string, int> ngItemSet;
-                int isACN;
-                if (sku != null
-                        && ((ngItemSet = channelSDK.ng) == null
-                        ? channelSDK.ng = new Dictionary<string, int>(1){
-                            { "CONIS_PACK",
-                            0
-                        } }
-                        : ngItemSet).TryGetValue(sku, out isACN)
-                        && isACN == 0)
-                {
-                }
-			}            
+                case "CONIS_PACK":
+                    break;
+            }
             unconsumedProducts--;
             // More owned purchases remain, so the inventory is read again for the next one.
             if (unconsumedProducts > 0 && !AndroidInAppPurchaseManager.Client.IsProductRetrievingInProcess)
